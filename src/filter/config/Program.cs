@@ -342,9 +342,9 @@ namespace com.cydalix.filter.config
         {
             // Setup 
             string appFolder = Application.ExecutablePath;
-            // This keeps the directory of the running executable including its trailing backslash.
+            // This keeps the directory of the running executable including its trailing separator.
             // The source files must sit next to the installer.
-            appFolder = appFolder.Substring(0, appFolder.LastIndexOf('\\') + 1);
+            appFolder = appFolder.Substring(0, appFolder.LastIndexOf(Path.DirectorySeparatorChar) + 1);
             string binFolder = location + BIN_FOLDER;
             if (!Directory.Exists(binFolder))
             {

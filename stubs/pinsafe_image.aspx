@@ -1,0 +1,2 @@
+<%-- Stand-in for the filter's TURing image page, which the installer copies into the site. --%>
+<%@ Page Language="C#" %>
