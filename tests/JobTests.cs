@@ -265,6 +265,10 @@ namespace com.cydalix.filter.config.Tests
         /// </summary>
         private static void Install(string site)
         {
+            if (Directory.Exists(GAC))
+            {
+                Directory.Delete(GAC, true);
+            }
             Tool tool = new Tool()
                 .On(Tool.CONFIG_WINDOW, form =>
                 {
