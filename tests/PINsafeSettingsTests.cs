@@ -47,11 +47,11 @@ namespace com.cydalix.filter.config.Tests
             Assert.True(settings.SaveSettings(file));
             string config = File.ReadAllText(file);
             Assert.Equal(config.IndexOf("<!-- PINsafe settings -->"), config.LastIndexOf("<!-- PINsafe settings -->"));
-            Assert.Equal("second", Load(file).Server);
+            Assert.Equal("second", Site.Load(Path.GetDirectoryName(file)).Server);
 
             file = ConfigFile("<configuration>\n</configuration>");
             Assert.True(settings.SaveSettings(file));
-            Assert.Equal("second", Load(file).Server);
+            Assert.Equal("second", Site.Load(Path.GetDirectoryName(file)).Server);
         }
 
         [Fact]
@@ -60,7 +60,7 @@ namespace com.cydalix.filter.config.Tests
             string file = ConfigFile("<configuration><appSettings><add key=\"Server\" value=\"outside\" />" +
                 "<!-- PINsafe settings --><add key=\"Context\" value=\"ctx\" /><add key=\"Port\" value=\"x\" />" +
                 "<!-- End of PINsafe settings --></appSettings></configuration>");
-            PINsafeSettings settings = Load(file);
+            PINsafeSettings settings = Site.Load(Path.GetDirectoryName(file));
             Assert.Equal("ctx", settings.Context);
             Assert.Equal("", settings.Server);
             Assert.Equal(8080, settings.Port);
@@ -80,13 +80,6 @@ namespace com.cydalix.filter.config.Tests
             Assert.Equal("not xml", File.ReadAllText(file));
             Assert.False(settings.SaveSettings(file + ".missing"));
             Assert.False(File.Exists(file + ".missing"));
-        }
-
-        private static PINsafeSettings Load(string file)
-        {
-            PINsafeSettings settings = new PINsafeSettings(false);
-            Assert.True(settings.LoadSettings(file));
-            return settings;
         }
     }
 }

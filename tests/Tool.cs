@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
-using com.cydalix.filter.config;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
