@@ -25,8 +25,16 @@ namespace com.cydalix.filter.config.Tests
             Assert.Contains("value=\"Send Message\"", page);
             Assert.DoesNotContain("value=\"Show TURing\"", page);
 
+            // The function that the onblur calls is one that the inserted script defines.
             site = Modify(new PINsafeSettings(false) { ShowMessage = true }, Site.LOGIN_PAGE, errors);
-            Assert.Contains("ID=\"UsernameTextBox\" onblur=\"ShowMessage()\"", Site.Page(site));
+            page = Site.Page(site);
+            Assert.Contains("ID=\"UsernameTextBox\" onblur=\"SendMessage()\"", page);
+            Assert.Contains("function SendMessage()", page);
+
+            site = Modify(new PINsafeSettings(false) { AllowNonPINsafeUsers = true }, Site.LOGIN_PAGE, errors);
+            page = Site.Page(site);
+            Assert.Contains("ID=\"UsernameTextBox\" onblur=\"CheckUser()\"", page);
+            Assert.Contains("function CheckUser()", page);
 
             site = Modify(new PINsafeSettings(false), Site.LOGIN_PAGE, errors);
             page = Site.Page(site);

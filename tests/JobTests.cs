@@ -75,6 +75,18 @@ namespace com.cydalix.filter.config.Tests
             Assert.Equal(64, saved.CookieSecret.Length);
             Assert.Equal(Site.WEB_CONFIG, Site.WithoutBlock(Site.Config(site)));
             Assert.Equal(RESTART + ": Successfully restarted IIS", tool.Messages.Last());
+
+            // A web.config that can no longer be written by the time of the save is reported.
+            Tool failed = new Tool()
+                .On(Tool.CONFIG_WINDOW, form =>
+                {
+                    File.Delete(Path.Combine(site, "web.config"));
+                    Tool.Find<TextBox>(form, "txtServer").Text = "other.local";
+                    Tool.Click(form, "Save");
+                })
+                .Answer("Error saving changes", "OK");
+            Assert.Equal(0, failed.Run(site));
+            Assert.StartsWith("Error saving changes: Failed to save changes", failed.Messages.Single());
         }
 
         [Fact]

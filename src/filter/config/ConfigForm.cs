@@ -56,9 +56,9 @@ namespace com.cydalix.filter.config
             {
                 settingsChanged = true;
             }
-            if (!settingsValid)
+            else
             {
-                MessageBox.Show(string.Format(Resources.Failed_to_save_changes, Location),
+                MessageBox.Show(string.Format(Resources.Failed_to_save_changes, configFile),
                     Resources.Error_saving_changes, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
@@ -302,10 +302,12 @@ namespace com.cydalix.filter.config
         {
             // "/noforce" asks iisreset not to force-stop services. Process.Start may return null
             // when no new process is started, so the wait is guarded.
-            Process iisreset = Process.Start("iisreset", "/noforce");
-            // The wait keeps the confirmation message from appearing before the restart has
-            // finished.
-            if (iisreset != null) iisreset.WaitForExit();
+            using (Process iisreset = Process.Start("iisreset", "/noforce"))
+            {
+                // The wait keeps the confirmation message from appearing before the restart has
+                // finished.
+                if (iisreset != null) iisreset.WaitForExit();
+            }
             MessageBox.Show(Resources.IIS_restarted, Resources.Restart_IIS, MessageBoxButtons.OK);
         }
 

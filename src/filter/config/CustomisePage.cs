@@ -74,7 +74,7 @@ namespace com.cydalix.filter.config
             {
                 newLoginCode = new StringBuilder(loginCode.Substring(0, endLoginPageHeaderIndex));
                 int indexCustom;
-                if (settings.ShowTURing || settings.ShowMessage)
+                if (settings.ShowTURing || settings.ShowMessage || settings.AllowNonPINsafeUsers)
                 {
                     // An existing customisation marker before the first div means the script is
                     // already there. This check keeps repeated runs from adding it twice.
@@ -123,11 +123,11 @@ namespace com.cydalix.filter.config
                     }
                     else if (settings.ShowMessage)
                     {
-                        if (String.CompareOrdinal(loginCode.Substring(indexUsernameTextBox, 23), " onblur=\"ShowMessage()\"") != 0)
+                        if (String.CompareOrdinal(loginCode.Substring(indexUsernameTextBox, 23), " onblur=\"SendMessage()\"") != 0)
                         {
                             // Insert the onblur method
                             newLoginCode.Append(loginCode, endLoginPageHeaderIndex, indexUsernameTextBox - endLoginPageHeaderIndex);
-                            newLoginCode.Append(" onblur=\"ShowMessage()\"");
+                            newLoginCode.Append(" onblur=\"SendMessage()\"");
                             endLoginPageHeaderIndex = indexUsernameTextBox;
                             changed = true;
                         }
@@ -342,7 +342,7 @@ function ShowTuring() {
     var imgTuring = document.getElementById(""imgTuring"");
     if (usernameField && usernameField.value && imgTuring) {
         imgTuring.style.display = """";
-        imgTuring.src = ""pinsafe_image.aspx?username="" + usernameField.value + ""&random="" + Math.round(Math.random() * 10000);
+        imgTuring.src = ""pinsafe_image.aspx?username="" + encodeURIComponent(usernameField.value) + ""&random="" + Math.round(Math.random() * 10000);
     }
 }
 
@@ -354,7 +354,7 @@ function SendMessage() {
     var imgTuring = document.getElementById(""imgTuring"");
     if (usernameField && usernameField.value && imgTuring) {
         imgTuring.style.display = """";
-        imgTuring.src = ""pinsafe_image.aspx?type=message&username="" + usernameField.value + ""&random="" + Math.round(Math.random() * 10000);
+        imgTuring.src = ""pinsafe_image.aspx?type=message&username="" + encodeURIComponent(usernameField.value) + ""&random="" + Math.round(Math.random() * 10000);
     }
 }
 		
@@ -428,7 +428,7 @@ function CheckUser()
     var username = GetUsername();
     if (username != """")
     {
-	    var pinsafeUrl = ""./exists.aspx?username="" + username + ""&random="" + Math.floor(Math.random()*100000);
+	    var pinsafeUrl = ""./exists.aspx?username="" + encodeURIComponent(username) + ""&random="" + Math.floor(Math.random()*100000);
 	    xmlHttp = createXMLHttpRequest();
 	    xmlHttp.onreadystatechange = onUserExists;
 	    xmlHttp.open(""GET"", pinsafeUrl, true);

@@ -283,10 +283,14 @@ namespace com.cydalix.filter.config
             // still find in the Bin folder.
             UninstallGac(folder);
 
-            // File.Delete does not throw if the file is missing, but it does throw on access
-            // errors, and nothing here catches that, so such an error stops the whole uninstall.
-            File.Delete(folder + CLIENT_DLL);
-            File.Delete(folder + FILTER_DLL);
+            // File.Delete does not throw if the file is missing, but it does throw if its folder is
+            // missing, hence the check, and on access errors, which nothing here catches, so such
+            // an error stops the whole uninstall.
+            if (Directory.Exists(folder))
+            {
+                File.Delete(folder + CLIENT_DLL);
+                File.Delete(folder + FILTER_DLL);
+            }
             File.Delete(location + SCIMAGE_FILE);
             File.Delete(location + EXISTS_FILE);
             return true;

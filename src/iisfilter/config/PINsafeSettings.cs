@@ -313,7 +313,7 @@ namespace com.cydalix.iisfilter.config
             VirtualWebPath = s.VirtualWebPath;
             DefaultPath = s.DefaultPath;
             HelpUrl = s.HelpUrl;
-            LoggingLevel = 0;
+            LoggingLevel = s.LoggingLevel;
 
             Rules.Clear();
             Rules.AddRange(s.Rules);
@@ -427,6 +427,8 @@ namespace com.cydalix.iisfilter.config
 
             LoggingLevel = GetIntElement(settings, LOGGING_LEVEL, 0);
 
+            // The list is cleared first, so it holds only the rules found in this file.
+            Rules.Clear();
             // GetElementsByTagName searches all descendants, not only direct children. A missing
             // attribute reads as an empty string, so a rule may end up with an empty name or path.
             XmlNodeList ruleElements = settingsElem.GetElementsByTagName(RULE_ELEM_NAME);
