@@ -29,7 +29,7 @@ namespace com.cydalix.iisfilter.config
         /// name; Save always writes it as configuration.
         /// </summary>
         private const string CONFIG_NAME = "configuration";
-        private const string APPSETTINGS_NAME = "PINsafe";
+        private const string PINSAFE_ELEM_NAME = "PINsafe";
         private const string SETTINGS_ELEM_NAME = "property";
         private const string SETTINGS_NAME_ATTR = "name";
         private const string SETTINGS_VALUE_ATTR = "value";
@@ -346,7 +346,7 @@ namespace com.cydalix.iisfilter.config
                 {
                     // The indexer returns the first child element named PINsafe, or null. A
                     // missing element leaves loaded false, and the method falls back to defaults.
-                    XmlElement settingsElem = (XmlElement)root[APPSETTINGS_NAME];
+                    XmlElement settingsElem = root[PINSAFE_ELEM_NAME];
                     if (settingsElem != null)
                     {
                         // Values are assigned one by one, so if an exception interrupts this call,
@@ -617,7 +617,7 @@ namespace com.cydalix.iisfilter.config
             XmlElement root = doc.CreateElement(CONFIG_NAME);
             doc.AppendChild(root);
             
-            XmlElement settingsElem = doc.CreateElement(APPSETTINGS_NAME);
+            XmlElement settingsElem = doc.CreateElement(PINSAFE_ELEM_NAME);
             root.AppendChild(settingsElem);
 
             // This runs outside the try block, so only errors from opening or writing the file are
