@@ -48,7 +48,7 @@ namespace com.cydalix.filter.config
 
         /// <summary>
         /// Output is built as copied slices of the original plus inserted text.
-        /// endLoginPageHeaderIndex always marks where copying from the original should resume.
+        /// copyFromIndex always marks where copying from the original should resume.
         /// </summary>
         public static bool ModifyLoginPage(string location, PINsafeSettings settings, List<string> errors)
         {
@@ -69,41 +69,41 @@ namespace com.cydalix.filter.config
 
             // The first "<div class=" marks the end of the header. Script is inserted just before
             // it. An index of 0 counts as not found, the same as -1.
-            int endLoginPageHeaderIndex = loginCode.IndexOf("<div class=", StringComparison.Ordinal);
-            if (endLoginPageHeaderIndex > 0)
+            int copyFromIndex = loginCode.IndexOf("<div class=", StringComparison.Ordinal);
+            if (copyFromIndex > 0)
             {
-                newLoginCode = new StringBuilder(loginCode.Substring(0, endLoginPageHeaderIndex));
+                newLoginCode = new StringBuilder(loginCode.Substring(0, copyFromIndex));
                 int indexCustom;
                 if (settings.ShowTURing || settings.ShowMessage || settings.AllowNonPINsafeUsers)
                 {
                     // An existing customisation marker before the first div means the script is
                     // already there. This check keeps repeated runs from adding it twice.
                     indexCustom = loginCode.IndexOf(PINSAFE_CUSTOM_START, StringComparison.Ordinal);
-                    if ((indexCustom < 0) || (indexCustom > endLoginPageHeaderIndex))
+                    if ((indexCustom < 0) || (indexCustom > copyFromIndex))
                     {
                         InsertJavaScriptComplete(newLoginCode, settings.UseridField, settings.AllowNonPINsafeUsers);
                         changed = true;
                     }
                 }
-                int indexUsernameTextBox = loginCode.IndexOf("ID=\"UsernameTextBox\"", endLoginPageHeaderIndex, StringComparison.Ordinal);
-                if (indexUsernameTextBox > 0)
+                int anchorIndex = loginCode.IndexOf("ID=\"UsernameTextBox\"", copyFromIndex, StringComparison.Ordinal);
+                if (anchorIndex > 0)
                 {
                     // 20 is the length of ID="UsernameTextBox", so the index now points just past
                     // the closing quote, where a new attribute can be added.
-                    indexUsernameTextBox += 20; // Add length of ID="UsernameTextBox" to point to after last character - should be whitespace - preceeding the greater than sign
+                    anchorIndex += 20; // Add length of ID="UsernameTextBox" to point to after last character - should be whitespace - preceeding the greater than sign
                     if (settings.AllowNonPINsafeUsers)
                     {
                         // If the email address exists in PINsafe then prompt for OTC instead of password.
-                        int indexOnBlur = loginCode.IndexOf("onblur=\"CheckUser()\"", indexUsernameTextBox, StringComparison.Ordinal);
+                        int indexOnBlur = loginCode.IndexOf("onblur=\"CheckUser()\"", anchorIndex, StringComparison.Ordinal);
                         // IndexOf returns -1 when nothing is found, which is below the start
                         // index, so this test means "no CheckUser onblur found after the textbox
                         // id".
-                        if (indexOnBlur < indexUsernameTextBox)
+                        if (indexOnBlur < anchorIndex)
                         {
                             // Insert the onblur method
-                            newLoginCode.Append(loginCode, endLoginPageHeaderIndex, indexUsernameTextBox - endLoginPageHeaderIndex);
+                            newLoginCode.Append(loginCode, copyFromIndex, anchorIndex - copyFromIndex);
                             newLoginCode.Append(" onblur=\"CheckUser()\"");
-                            endLoginPageHeaderIndex = indexUsernameTextBox;
+                            copyFromIndex = anchorIndex;
                             changed = true;
                         }
                     }
@@ -112,42 +112,42 @@ namespace com.cydalix.filter.config
                         // This only checks the text right after the id. An onblur attribute placed
                         // anywhere else is not noticed, and Substring throws if fewer than 22
                         // characters remain.
-                        if (String.CompareOrdinal(loginCode.Substring(indexUsernameTextBox, 22), " onblur=\"ShowTuring()\"") != 0)
+                        if (String.CompareOrdinal(loginCode.Substring(anchorIndex, 22), " onblur=\"ShowTuring()\"") != 0)
                         {
                             // Insert the onblur method
-                            newLoginCode.Append(loginCode, endLoginPageHeaderIndex, indexUsernameTextBox - endLoginPageHeaderIndex);
+                            newLoginCode.Append(loginCode, copyFromIndex, anchorIndex - copyFromIndex);
                             newLoginCode.Append(" onblur=\"ShowTuring()\"");
-                            endLoginPageHeaderIndex = indexUsernameTextBox;
+                            copyFromIndex = anchorIndex;
                             changed = true;
                         }
                     }
                     else if (settings.ShowMessage)
                     {
-                        if (String.CompareOrdinal(loginCode.Substring(indexUsernameTextBox, 23), " onblur=\"SendMessage()\"") != 0)
+                        if (String.CompareOrdinal(loginCode.Substring(anchorIndex, 23), " onblur=\"SendMessage()\"") != 0)
                         {
                             // Insert the onblur method
-                            newLoginCode.Append(loginCode, endLoginPageHeaderIndex, indexUsernameTextBox - endLoginPageHeaderIndex);
+                            newLoginCode.Append(loginCode, copyFromIndex, anchorIndex - copyFromIndex);
                             newLoginCode.Append(" onblur=\"SendMessage()\"");
-                            endLoginPageHeaderIndex = indexUsernameTextBox;
+                            copyFromIndex = anchorIndex;
                             changed = true;
                         }
                     }
                 }
-                indexUsernameTextBox = loginCode.IndexOf("TextMode=\"Password\"", endLoginPageHeaderIndex, StringComparison.Ordinal);
-                if (indexUsernameTextBox > 0)
+                anchorIndex = loginCode.IndexOf("TextMode=\"Password\"", copyFromIndex, StringComparison.Ordinal);
+                if (anchorIndex > 0)
                 {
-                    indexCustom = loginCode.IndexOf(PINSAFE_CUSTOM_START, indexUsernameTextBox, StringComparison.Ordinal);
+                    indexCustom = loginCode.IndexOf(PINSAFE_CUSTOM_START, anchorIndex, StringComparison.Ordinal);
                     // The OTC row is inserted just before the first "<tr>" that follows the
                     // password box, so it appears as the next table row.
-                    indexUsernameTextBox = loginCode.IndexOf("<tr>", indexUsernameTextBox, StringComparison.Ordinal);
-                    if (indexUsernameTextBox > 0)
+                    anchorIndex = loginCode.IndexOf("<tr>", anchorIndex, StringComparison.Ordinal);
+                    if (anchorIndex > 0)
                     {
                         // A customisation marker before that "<tr>" means the OTC row was already
                         // inserted, so it is skipped.
-                        if ((indexCustom < 0) || (indexCustom > indexUsernameTextBox))
+                        if ((indexCustom < 0) || (indexCustom > anchorIndex))
                         {
                             // Add the OTC text entry box
-                            newLoginCode.Append(loginCode.Substring(endLoginPageHeaderIndex, indexUsernameTextBox - endLoginPageHeaderIndex));
+                            newLoginCode.Append(loginCode.Substring(copyFromIndex, anchorIndex - copyFromIndex));
                             newLoginCode.Append(PINSAFE_CUSTOM_START);
                             newLoginCode.Append(@"
 		<!-- Insert the following table row to add a one-time code field -->
@@ -165,22 +165,22 @@ namespace com.cydalix.filter.config
 ");
                             newLoginCode.Append(PINSAFE_CUSTOM_END);
                             changed = true;
-                            endLoginPageHeaderIndex = indexUsernameTextBox;
+                            copyFromIndex = anchorIndex;
 
                             if (settings.ShowTURing || settings.ShowMessage)
                             {
-                                indexCustom = loginCode.IndexOf(PINSAFE_CUSTOM_START, endLoginPageHeaderIndex, StringComparison.Ordinal);
+                                indexCustom = loginCode.IndexOf(PINSAFE_CUSTOM_START, copyFromIndex, StringComparison.Ordinal);
                                 // This searches from the start of the file, not from the current
                                 // position. It relies on "</asp:Content>" coming after the OTC
                                 // insertion point; otherwise the slice length below would be
                                 // negative.
-                                indexUsernameTextBox = loginCode.IndexOf("</asp:Content>", StringComparison.Ordinal);
-                                if (indexUsernameTextBox > 0)
+                                anchorIndex = loginCode.IndexOf("</asp:Content>", StringComparison.Ordinal);
+                                if (anchorIndex > 0)
                                 {
-                                    if ((indexCustom < 0) || (indexCustom > indexUsernameTextBox))
+                                    if ((indexCustom < 0) || (indexCustom > anchorIndex))
                                     {
                                         // Add the TURing image area
-                                        newLoginCode.Append(loginCode.Substring(endLoginPageHeaderIndex, indexUsernameTextBox - endLoginPageHeaderIndex));
+                                        newLoginCode.Append(loginCode.Substring(copyFromIndex, anchorIndex - copyFromIndex));
                                         newLoginCode.Append(PINSAFE_CUSTOM_START);
                                         newLoginCode.Append(@"
 	<!-- Insert the following table to display the TURing image -->
@@ -203,10 +203,10 @@ namespace com.cydalix.filter.config
     </table>
 ");
                                         newLoginCode.Append(PINSAFE_CUSTOM_END);
-                                        endLoginPageHeaderIndex = indexUsernameTextBox;
+                                        copyFromIndex = anchorIndex;
                                     }
                                 }
-                                else if (indexUsernameTextBox < 0)
+                                else if (anchorIndex < 0)
                                 {
                                     errors.Add("Unable to modify sign-in page");
                                     // Setting changed to false drops every edit, including earlier
@@ -217,7 +217,7 @@ namespace com.cydalix.filter.config
                             }
                         }
                     }
-                    else if (indexUsernameTextBox < 0)
+                    else if (anchorIndex < 0)
                     {
                         errors.Add("Unable to modify sign-in page");
                         changed = false;
@@ -231,7 +231,7 @@ namespace com.cydalix.filter.config
                 if (changed)
                 {
                     // Append the rest of the original code
-                    newLoginCode.Append(loginCode.Substring(endLoginPageHeaderIndex));
+                    newLoginCode.Append(loginCode.Substring(copyFromIndex));
                 }
             }
             else
