@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using com.cydalix.pinsafe;
-using String = System.String;
 using System.IO;
 using System.Text;
 

@@ -7,7 +7,6 @@ using System.Security;
 using System.Text;
 using System.Xml;
 using System.Windows.Forms;
-using System.IO.Compression;
 using com.cydalix.filter.config.Properties;
 
 namespace com.cydalix.filter.config
