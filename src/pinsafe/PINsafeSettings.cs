@@ -275,9 +275,11 @@ namespace com.cydalix.pinsafe
 
         /// <summary>
         /// Finds the first comment holding "PINsafe settings" and the next one holding "End of
-        /// PINsafe settings". end is null when either is missing.
+        /// PINsafe settings". end is null when either is missing. The end marker also holds the
+        /// start text, which is why it is only looked for once a start has been found. The
+        /// installer's uninstall finds the block it removes here too.
         /// </summary>
-        private static void FindBlock(XmlElement appSettings, out XmlNode start, out XmlNode end)
+        public static void FindBlock(XmlElement appSettings, out XmlNode start, out XmlNode end)
         {
             start = null;
             end = null;

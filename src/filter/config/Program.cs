@@ -8,6 +8,7 @@ using System.Text;
 using System.Xml;
 using System.Windows.Forms;
 using com.cydalix.filter.config.Properties;
+using com.cydalix.pinsafe;
 
 namespace com.cydalix.filter.config
 {
@@ -200,31 +201,9 @@ namespace com.cydalix.filter.config
             XmlElement appSettings = root["appSettings"];
             if (appSettings != null)
             {
-                XmlNodeList nodes = appSettings.ChildNodes;
-                //Search for comment with "PINsafe settings"
-                XmlNode start = null;
-                XmlNode end = null;
-                // The block runs from the first comment containing "PINsafe settings" to the next
-                // comment containing "End of PINsafe settings". The end marker also contains the
-                // start text, which is why it is only tested once a start has been found.
-                foreach (XmlNode node in nodes)
-                {
-                    if (node is XmlComment)
-                    {
-                        if (start == null)
-                        {
-                            if (node.InnerText.Contains("PINsafe settings"))
-                            {
-                                start = node;
-                            }
-                        }
-                        else if (node.InnerText.Contains("End of PINsafe settings"))
-                        {
-                            end = node;
-                            break;
-                        }
-                    }
-                }
+                XmlNode start;
+                XmlNode end;
+                PINsafeSettings.FindBlock(appSettings, out start, out end);
                 // Nothing is removed unless both markers are found, so a block missing its end
                 // marker is left as it is.
                 if (end != null)
